@@ -1207,7 +1207,7 @@ namespace Torbevex.NotesApi.Core
 			if (style.Highlight is null)
 				return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("'highlight' is required."));
 
-			var validateResult = NotesCoreUtility.ValidateNoteStyle(style, allowIndicator: true);
+			var validateResult = NotesCoreUtility.ValidateNoteStyle(style, allowPartial: true);
 			if (validateResult.IsFailure)
 				return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest($"{validateResult.Error!.Message}"));
 

@@ -26,6 +26,6 @@ namespace Torbevex.NotesApi.Core
 		/// <summary>
 		/// Gets a value indicating whether the next key doesn't apply to these results.
 		/// </summary>
-		public bool IsInvalidNext { get; }
+		public bool IsInvalidNext { get; set; }
 	}
 }

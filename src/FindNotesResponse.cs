@@ -52,7 +52,7 @@ namespace Torbevex.NotesApi.Core
 		/// <summary>
 		/// Gets a value indicating whether the value of `?start=` doesn't apply to these results.
 		/// </summary>
-		public bool IsInvalidStartNoteKey { get; }
+		public bool IsInvalidStartNoteKey { get; set; }
 
 		/// <summary>
 		/// Gets or sets a value indicating whether the note identified with `?start=` was missing.

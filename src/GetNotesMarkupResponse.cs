@@ -11,7 +11,7 @@ namespace Torbevex.NotesApi.Core
 		/// <summary>
 		/// Gets or sets the note markups.
 		/// </summary>
-		public IReadOnlyList<(int Offset, int Length, string NoteId, bool IsStart, bool IsHighlight)> Markups { get; set; }
+		public IReadOnlyList<(int Offset, int Length, string NoteId, bool StartsBefore, bool EndsAfter)> Markups { get; set; }
 
 		/// <summary>
 		/// Gets or sets the notes, in no particular order and without duplicates, that are the targets of the markups.

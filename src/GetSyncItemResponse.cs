@@ -16,7 +16,7 @@ namespace Torbevex.NotesApi.Core
 		/// Gets a value indicating whether the user is not authorized to read notes in the DOC.
 		/// Only set for ?id= queries, not ?doc= queries.
 		/// </summary>
-		public bool IsUnauthorized { get; }
+		public bool IsUnauthorized { get; set; }
 
 		/// <summary>
 		/// Gets or sets the user role for the DOC (when requests with ?doc=).

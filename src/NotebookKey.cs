@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Torbevex.NotesApi.v1;
 using Libronix.Utility.Invariant;
 
@@ -102,10 +103,10 @@ namespace Torbevex.NotesApi.Core
 					if (!(InvariantConvert.TryParseInt64(parts[2]) is long titleNotebookId))
 						return null;
 
-					// This reverses the escaping done in ToString: "`=" is replaced before "``" so
-					// that an escaped backtick followed by '=' is not read as '~'. For example,
-					// "a`=b" becomes "a~b", and "a``=b" becomes "a`=b".
-					return CreateForTitle(parts[1].Replace("`=", "~").Replace("``", "`"), titleNotebookId);
+					// This reverses the escaping done in ToString, reading each escape from left to
+					// right so that an escaped backtick followed by '=' is not read as '~'. For
+					// example, "a`=b" becomes "a~b", and "a``=b" becomes "a`=b".
+					return CreateForTitle(Regex.Replace(parts[1], "`[`=]", x => x.Value == "``" ? "`" : "~"), titleNotebookId);
 				}
 
 				default:

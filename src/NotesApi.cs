@@ -23,6 +23,7 @@ namespace Torbevex.NotesApi.Core
 		/// </summary>
 		Client,
 		Server,
+		Spi,
 	}
 
 	/// <summary>
@@ -41,5 +42,14 @@ namespace Torbevex.NotesApi.Core
 
 		/// <summary>Viewer role.</summary>
 		Viewer,
+	}
+
+	/// <summary>
+	/// The identifier for a note kind.
+	/// </summary>
+	public enum NoteKindId
+	{
+		/// <summary>Text note.</summary>
+		Text = 1,
 	}
 }

@@ -1810,6 +1810,12 @@ namespace Torbevex.NotesApi.Core
 		}
 
 		/// <summary>
+		/// Maps the note kind from the specified note kind ID.
+		/// </summary>
+		public static NoteKind MapNoteKind(this NoteKindId noteKindId) =>
+			noteKindId == NoteKindId.Text ? NoteKind.Text : throw new ArgumentOutOfRangeException(nameof(noteKindId), noteKindId, null);
+
+		/// <summary>
 		/// Gets the folded content from one note, rich text, or clipping.
 		/// </summary>
 		public static async Task<string> GetFoldedContentAsync(string contentRichText, INotesDigitalLibraryService digitalLibraryService, Logger logger, CancellationToken cancellationToken)

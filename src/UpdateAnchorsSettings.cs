@@ -19,11 +19,11 @@ namespace Torbevex.NotesApi.Core
 		/// <summary>
 		/// The subset of notes to update as zero indexed
 		/// </summary>
-		public int? PartitionIndex { get; private set; }
+		public int? PartitionIndex { get; set; }
 
 		/// <summary>
 		/// The number of subsets to split the work across
 		/// </summary>
-		public int? PartitionCount { get; private set; }
+		public int? PartitionCount { get; set; }
 	}
 }

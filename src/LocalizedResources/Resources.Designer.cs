@@ -26,5 +26,23 @@ namespace Torbevex.NotesApi.Core.LocalizedResources {
                 return resourceMan;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Notebook.
+        /// </summary>
+        internal static string DefaultNotebookTitle {
+            get {
+                return ResourceManager.GetString("DefaultNotebookTitle");
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} ({1}).
+        /// </summary>
+        internal static string UniqueTitlePattern {
+            get {
+                return ResourceManager.GetString("UniqueTitlePattern");
+            }
+        }
     }
 }
