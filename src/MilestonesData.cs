@@ -23,7 +23,7 @@ namespace Torbevex.NotesApi.Core
 		/// <summary>
 		/// Gets the count of headword milestones in the data.
 		/// </summary>
-		public int HeadwordMilestoneCount => m_headwordMilestones.Sum(x => x.Value.Count);
+		public int HeadwordMilestoneCount => m_headwordMilestones.Sum(x => x.Value.Sum(y => y.Value.Count));
 
 		/// <summary>
 		/// Gets the languages included in the data.

@@ -143,19 +143,19 @@ namespace Torbevex.NotesApi.Core
 				}
 			}
 
-			// remove the first range if it's completely out of the selected range
-			if ((overlapList.Count > 0) && (overlapList[0].offset < range.offset) && (overlapList[0].past <= range.offset))
+			// remove the first ranges while they're completely out of the selected range
+			while ((overlapList.Count > 0) && (overlapList[0].offset < range.offset) && (overlapList[0].past <= range.offset))
 			{
-				// Only the first span is checked, which assumes at most one merged span lies
-				// wholly before the requested range.
+				// Every span wholly before the requested range is removed, so none is left to be
+				// clipped to a negative length below.
 				overlapList.RemoveAt(0);
 			}
 
-			// remove the last range if it's completely out of the selected range
-			if ((overlapList.Count > 0) && (overlapList[overlapList.Count - 1].offset >= range.offset + range.past))
+			// remove the last ranges while they're completely out of the selected range
+			while ((overlapList.Count > 0) && (overlapList[overlapList.Count - 1].offset >= range.offset + range.past))
 			{
 				// The requested range's end is offset + past, so past is used here as a length.
-				// Only the last span is checked.
+				// Every span wholly after it is removed.
 				overlapList.RemoveAt(overlapList.Count - 1);
 			}
 
