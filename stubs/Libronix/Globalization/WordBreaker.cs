@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Libronix.Utility;
 
 namespace Libronix.Globalization
 {
@@ -14,6 +15,6 @@ namespace Libronix.Globalization
 		/// The words of the text: runs of non-space characters that hold a letter or digit.
 		/// </summary>
 		public static IEnumerable<string> GetWords(string text, LanguageName language, WordBreakerOptions options) =>
-			text.Split((char[]) null, StringSplitOptions.RemoveEmptyEntries).Where(x => x.Any(char.IsLetterOrDigit));
+			text.SplitOnWhitespace(StringSplitOptions.RemoveEmptyEntries).Where(x => x.Any(char.IsLetterOrDigit));
 	}
 }
