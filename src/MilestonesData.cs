@@ -50,12 +50,11 @@ namespace Torbevex.NotesApi.Core
 					intersecting.Add((startOffset, length));
 
 				// outer: the search range is completely within the milestone (it's a range milestone)
-				else if (isRange)
+				else if (isRange && Libronix.Utility.ArrayUtility.Compare(milestoneStartSortKey, startSortKey) <= 0 && Libronix.Utility.ArrayUtility.Compare(milestonePastEndSortKey, pastEndSortKey) >= 0)
 					intersecting.Add((startOffset, 0));
 			}
 
-			// A milestone that only partly overlaps the query and is not a range milestone is
-			// dropped.
+			// A milestone that only partly overlaps or touches the query is dropped.
 			return intersecting;
 		}
 

@@ -50,11 +50,12 @@ namespace Torbevex.NotesApi.Core
 			// batches of 3, so 4 batches of 3, 3, 3 and 1.
 			int batchSize = (int)Math.Ceiling((double)recordGroups.Count / (double)maxDegreesOfParallelism);
 			var parallelOptions = new ParallelOptions { MaxDegreeOfParallelism = maxDegreesOfParallelism, CancellationToken = cancellationToken };
-			// The index is the batch's position in the sequence, so sorting on it later restores
+			// The index is the batch's position in the sequence; with the group's position in its
+			// batch it gives the group's position in recordGroups, so sorting on it later restores
 			// the input order, which the bag alone does not keep.
 			Parallel.ForEach(recordGroups.EnumerateBatches(batchSize), parallelOptions, (recordGroupBatch, state, index) =>
 			{
-				foreach (var record in recordGroupBatch)
+				foreach (var (record, position) in recordGroupBatch.Select((x, i) => (x, i)))
 				{
 					// Checked per group as well as by ParallelOptions, so a long batch stops
 					// partway through.
@@ -67,7 +68,7 @@ namespace Torbevex.NotesApi.Core
 
 					// Groups with no span inside the range are skipped so they add nothing to the
 					// result.
-					resolvedRecords.Add((index, overlapList, record));
+					resolvedRecords.Add((index * batchSize + position, overlapList, record));
 				}
 			});
 

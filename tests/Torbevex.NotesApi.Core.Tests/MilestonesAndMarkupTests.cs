@@ -22,6 +22,7 @@ namespace Torbevex.NotesApi.Core.Tests
 			var milestones = builder.Build();
 
 			Assert.Equal(new[] { (10, 10), (20, 10), (40, 0) }, milestones.FindReferenceBySortKey("bible", new byte[] { 2 }, new byte[] { 4 }).OrderBy(x => x));
+			Assert.Equal(new[] { (30, 10) }, milestones.FindReferenceBySortKey("bible", new byte[] { 3, 5 }, new byte[] { 7 }));
 			Assert.Equal(new[] { (0, 10), (10, 10), (20, 10), (30, 10), (40, 50) }, milestones.FindReferenceBySortKey("bible", new byte[] { 1 }, new byte[] { 6 }).OrderBy(x => x));
 			Assert.Empty(milestones.FindReferenceBySortKey("person", new byte[] { 1 }, new byte[] { 9 }));
 			Assert.Equal((6, 2), (milestones.ReferenceMilestoneCount, milestones.ReferenceDataTypes.Count));
@@ -53,6 +54,11 @@ namespace Torbevex.NotesApi.Core.Tests
 				var markup = groups.GenerateMarkup((8, 5), x => new[] { x }, CancellationToken.None, degrees);
 				Assert.Equal(new[] { (8, 5, "a", true, true), (9, 2, "c", false, false) }, markup);
 			}
+
+			// two degrees give batches of three groups, each of which has markup in the range
+			var wholeRange = groups.GenerateMarkup((0, 25), x => new[] { x }, CancellationToken.None);
+			Assert.Equal("abcdef", string.Concat(wholeRange.Select(x => x.note).Distinct()));
+			Assert.Equal(wholeRange, groups.GenerateMarkup((0, 25), x => new[] { x }, CancellationToken.None, 2));
 		}
 	}
 }
