@@ -696,26 +696,25 @@ namespace Torbevex.NotesApi.Core
 				}
 
 				// On the server, an editor or viewer who trashes or deletes a shared notebook does
-				// not change the shared heading. The flag is dropped from the request (this
-				// mutates the caller's FieldsToSet and Notebook) and the user's connection is
-				// removed instead.
+				// not change the shared heading. The flag is dropped from a copy of the fields for
+				// this notebook alone (the rest of the batch applies the request as given) and the
+				// user's connection is removed instead.
 				if (m_apiKind == NotesApiKind.Server)
 				{
 					// skip applying status updates to delete or suppress shares
 					if (docRole == RoleId.Editor || docRole == RoleId.Viewer)
 					{
+						sourceFields = sourceFields.ToHashSet();
 						if (isTrashing)
 						{
 							// skip delete updates to shares
 							sourceFields.Remove(NotebookField.IsTrashed);
-							sourceData.IsTrashed = docSyncItem.Item!.NotebookHeading!.IsTrashed;
 							shouldDisconnect = true;
 						}
 						if (isDeleting)
 						{
 							// skip suppress updates to shares
 							sourceFields.Remove(NotebookField.IsDeleted);
-							sourceData.IsDeleted = docSyncItem.Item!.Sync!.IsDeleted;
 							shouldDisconnect = true;
 						}
 					}

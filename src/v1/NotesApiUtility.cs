@@ -35,14 +35,14 @@ namespace Torbevex.NotesApi.v1
 		public static bool IsValidDateTime(string text) => DateTime.TryParseExact(text, c_dateTimeFormat, CultureInfo.InvariantCulture, c_dateTimeStyles, out _);
 
 		/// <summary>
-		/// True if the text is an account ID; false for null.
+		/// True if the text is an account ID; false for null or empty.
 		/// </summary>
-		public static bool IsValidAccountId(string text) => text is not null && new AccountIdAttribute().IsValid(text);
+		public static bool IsValidAccountId(string text) => !string.IsNullOrEmpty(text) && new AccountIdAttribute().IsValid(text);
 
 		/// <summary>
-		/// True if the text is an import ID; false for null.
+		/// True if the text is an import ID; false for null or empty.
 		/// </summary>
-		public static bool IsValidImportId(string text) => text is not null && new ImportIdAttribute().IsValid(text);
+		public static bool IsValidImportId(string text) => !string.IsNullOrEmpty(text) && new ImportIdAttribute().IsValid(text);
 
 		private const string c_dateTimeFormat = "yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'";
 		private const DateTimeStyles c_dateTimeStyles = DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal;

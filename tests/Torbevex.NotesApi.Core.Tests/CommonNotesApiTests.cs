@@ -124,11 +124,15 @@ namespace Torbevex.NotesApi.Core.Tests
 			var edited = await m_api.EditNotebooksAsync(EditNotebook(notebookId, new NotebookDto { Title = "New" }, NotebookField.Title), s_none);
 			Assert.Equal("New", edited.Value.Results.Single().Value.Title);
 
-			// an editor's trash on the server API disconnects the user instead of trashing the share
+			// an editor's trash on the server API disconnects the user instead of trashing the share,
+			// and an owned notebook later in the same request is still trashed
 			var sharedId = await CreateNotebookAsync("Shared");
 			await m_repository.SetNotebookConnectionAsync(sharedId, RoleId.Editor, s_none);
-			var trashed = await CreateApi(NotesApiKind.Server, NotesApiCallerKind.Normal).EditNotebooksAsync(EditNotebook(sharedId, new NotebookDto { IsTrashed = true }, NotebookField.IsTrashed), s_none);
-			Assert.Equal((sharedId, true), (trashed.Value.Results.Single().Value.Id, trashed.Value.Results.Single().Value.IsDeleted.Value));
+			var trashRequest = EditNotebook(sharedId, new NotebookDto { IsTrashed = true }, NotebookField.IsTrashed);
+			trashRequest.Ids = new[] { sharedId, notebookId };
+			var trashed = await CreateApi(NotesApiKind.Server, NotesApiCallerKind.Normal).EditNotebooksAsync(trashRequest, s_none);
+			Assert.Equal((sharedId, true), (trashed.Value.Results[0].Value.Id, trashed.Value.Results[0].Value.IsDeleted.Value));
+			Assert.Equal((notebookId, true), (trashed.Value.Results[1].Value.Id, trashed.Value.Results[1].Value.IsTrashed.Value));
 			Assert.Equal($"NotFound: Notebook '{sharedId}' was not found.", Error((await m_api.GetNotebooksAsync(new GetNotebooksRequestDto { Ids = new[] { sharedId } }, s_none)).Value.Results[0]));
 		}
 

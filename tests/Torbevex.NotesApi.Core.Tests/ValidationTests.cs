@@ -129,6 +129,8 @@ namespace Torbevex.NotesApi.Core.Tests
 			Assert.Equal("'id' must be a lowercase no-dash GUID.", await MapNoteError(new NoteDto { Id = "00112233445566778899AABBCCDDEEFF", NoteKind = NoteKind.Text }, NotesApiCallerKind.Migrator, NoteField.Id, NoteField.NoteKind));
 			Assert.Equal("'created' is invalid.", await MapNoteError(new NoteDto { Created = "2024-01-02", NoteKind = NoteKind.Text }, NotesApiCallerKind.Importer, NoteField.Created, NoteField.NoteKind));
 			Assert.Equal("'modifiedBy' is invalid.", await MapNoteError(new NoteDto { ModifiedBy = "0", NoteKind = NoteKind.Text }, NotesApiCallerKind.Migrator, NoteField.ModifiedBy, NoteField.NoteKind));
+			Assert.Equal("'createdBy' is invalid.", await MapNoteError(new NoteDto { CreatedBy = "", NoteKind = NoteKind.Text }, NotesApiCallerKind.Migrator, NoteField.CreatedBy, NoteField.NoteKind));
+			Assert.Equal("'importId' is invalid.", await MapNoteError(new NoteDto { ImportId = "", NoteKind = NoteKind.Text }, NotesApiCallerKind.Importer, NoteField.ImportId, NoteField.NoteKind));
 			Assert.Equal("'noteKind' is missing.", await MapNoteError(new NoteDto(), NotesApiCallerKind.Normal));
 			Assert.Equal("'noteKind' is invalid: Sketch", await MapNoteError(new NoteDto { NoteKind = new NoteKind("Sketch") }, NotesApiCallerKind.Normal, NoteField.NoteKind));
 			Assert.Equal("'isDeleted' must not be true.", await MapNoteError(new NoteDto { IsDeleted = true, NoteKind = NoteKind.Text }, NotesApiCallerKind.Normal, NoteField.IsDeleted, NoteField.NoteKind));
