@@ -32,6 +32,13 @@ namespace NotesHost
 
 		public async Task<FindNotesResponse> FindNotesAsync(FindNotesRequest request, CancellationToken cancellationToken)
 		{
+			// the sorts, filters and facets that are not computed here are refused
+			var sort = request.Sort ?? NoteSort.CreatedDesc;
+			if (sort == NoteSort.Reference || sort == NoteSort.TextRange)
+				throw new NotSupportedException($"The in-memory repository does not sort notes by '{sort}'.");
+			if (request.Filters?.FirstOrDefault(x => x.NotebookId is null && x.Tag is null && x.NoteKind is null) is { } unsupportedFilter)
+				throw new NotSupportedException($"The in-memory repository does not filter notes by '{GetSetPropertyName(unsupportedFilter)}'.");
+
 			IReadOnlyList<string> queryWords = request.Query is null ? Array.Empty<string>() : NotesCoreUtility.GetFoldedQueryWords(request.Query, s_logger);
 			var notes = new List<StoredRecord>();
 			foreach (var note in m_notes)
@@ -51,27 +58,65 @@ namespace NotesHost
 				}
 				notes.Add(note);
 			}
-			notes = notes.OrderByDescending(GetCreated, StringComparer.Ordinal).ThenByDescending(x => x.RecordId).ToList();
 
-			// a created-desc key starts at the first note at or after its position
+			// each sort orders by one position: a text (a date or the notebook id), a rank and the
+			// record id, all in the sort's direction
+			var isDescending = sort == NoteSort.CreatedDesc || sort == NoteSort.ModifiedDesc;
+			(string Text, long Rank, long RecordId) getPosition(StoredRecord note) =>
+				sort == NoteSort.Placement ? (GetPlacement(note)?.NotebookId ?? "", GetPlacement(note)?.Rank ?? 0, note.RecordId) :
+				(sort == NoteSort.CreatedDesc || sort == NoteSort.CreatedAsc ? GetCreated(note) : GetNoteHeading(note).Sync.Modified, 0, note.RecordId);
+			int compare((string Text, long Rank, long RecordId) position1, (string Text, long Rank, long RecordId) position2)
+			{
+				var result = string.CompareOrdinal(position1.Text, position2.Text);
+				if (result == 0)
+					result = position1.Rank.CompareTo(position2.Rank);
+				if (result == 0)
+					result = position1.RecordId.CompareTo(position2.RecordId);
+				return isDescending ? -result : result;
+			}
+			NoteKey createKey(StoredRecord note)
+			{
+				var (text, rank, recordId) = getPosition(note);
+				return sort == NoteSort.CreatedDesc ? NoteKey.CreateForCreatedDesc(text, recordId) :
+					sort == NoteSort.CreatedAsc ? NoteKey.CreateForCreatedAsc(text, recordId) :
+					sort == NoteSort.ModifiedDesc ? NoteKey.CreateForModifiedDesc(text, recordId) :
+					sort == NoteSort.ModifiedAsc ? NoteKey.CreateForModifiedAsc(text, recordId) :
+					NoteKey.CreateForPlacement(text, rank, recordId);
+			}
+			notes.Sort((x, y) => compare(getPosition(x), getPosition(y)));
+
+			// a start note starts the page at itself, and a start key at the first note at or after
+			// its position
 			var start = 0;
 			var key = request.StartNoteKey;
-			if (key is not null && !key.IsStart)
+			if (request.StartNoteId is not null)
 			{
-				if (key.Sort != NoteSort.CreatedDesc)
+				start = notes.FindIndex(x => x.ExternalId == request.StartNoteId);
+				if (start == -1)
+					return new FindNotesResponse { IsStartMissing = true };
+			}
+			else if (key is not null && !key.IsStart)
+			{
+				if (key.Sort != sort)
 					return new FindNotesResponse { IsInvalidStartNoteKey = true };
-				start = notes.FindIndex(x => IsAtOrAfter(x, key));
+				var keyPosition = (key.CreatedDate ?? key.ModifiedDate ?? key.NotebookId, key.Rank ?? 0, key.NoteId.Value);
+				start = notes.FindIndex(x => compare(getPosition(x), keyPosition) >= 0);
 				if (start == -1)
 					start = notes.Count;
 			}
 
+			var previousStart = Math.Max(0, start - (request.PreviousNoteLimit ?? 0));
+			var previous = notes.GetRange(previousStart, start - previousStart);
 			var page = notes.Skip(start).Take(request.NoteLimit).ToList();
 			var nextIndex = start + page.Count;
 			var response = new FindNotesResponse
 			{
 				Notes = page.Select(x => CreateNote(x, request.Fields, request.AnchorSettings)).ToList(),
 				MoreNotes = nextIndex < notes.Count,
-				NextNoteKey = nextIndex < notes.Count ? NoteKey.CreateForCreatedDesc(GetCreated(notes[nextIndex]), notes[nextIndex].RecordId) : null,
+				PreviousNotes = request.PreviousNoteLimit is null ? null : previous.Select(x => CreateNote(x, request.Fields, request.AnchorSettings)).ToList(),
+				MorePreviousNotes = request.PreviousNoteLimit is null ? null : previousStart > 0,
+				FirstNoteKey = previous.Concat(page).FirstOrDefault() is { } firstNote ? createKey(firstNote) : null,
+				NextNoteKey = nextIndex < notes.Count ? createKey(notes[nextIndex]) : null,
 				NoteTotal = request.IncludeNoteTotal ? notes.Count : null,
 			};
 
@@ -445,13 +490,11 @@ namespace NotesHost
 		}
 
 		/// <summary>
-		/// Whether the note is at or after the position of a created-descending key.
+		/// The name of the one property that is set on a filter or a facet request, which names its
+		/// field.
 		/// </summary>
-		private static bool IsAtOrAfter(StoredRecord note, NoteKey key)
-		{
-			var compare = string.CompareOrdinal(GetCreated(note), key.CreatedDate);
-			return compare < 0 || (compare == 0 && note.RecordId <= key.NoteId);
-		}
+		private static string GetSetPropertyName(object value) =>
+			value.GetType().GetProperties().First(x => x.GetValue(value) is not null).Name;
 
 		private static bool IsMatch(StoredRecord note, NotesFilter filter) =>
 			(filter.NotebookId is null || GetPlacement(note)?.NotebookId == filter.NotebookId) &&
@@ -472,25 +515,7 @@ namespace NotesHost
 				return new NotesFacetResponse { Tag = CountTerms(notes.SelectMany(x => GetTags(x).Select(y => y.Plain?.Text).Where(y => y is not null).DistinctBy(y => y.FoldCase())), x => x.FoldCase()) };
 			if (request.NotebookTermLimit is not null)
 				return new NotesFacetResponse { Notebook = CountTerms(notes.Select(x => GetPlacement(x)?.NotebookId ?? ""), x => x) };
-
-			// the other fields have no terms here
-			if (request.CreatedTermLimit is not null)
-				return new NotesFacetResponse { Created = NotesFacetTermResponse.Create<DateFacet>() };
-			if (request.ModifiedTermLimit is not null)
-				return new NotesFacetResponse { Modified = NotesFacetTermResponse.Create<DateFacet>() };
-			if (request.AnchorKindTermLimit is not null)
-				return new NotesFacetResponse { AnchorKind = NotesFacetTermResponse.Create<NoteAnchorKind>() };
-			if (request.AnchorDataTypeTermLimit is not null)
-				return new NotesFacetResponse { AnchorDataType = NotesFacetTermResponse.Create<string>() };
-			if (request.AnchorLanguageTermLimit is not null)
-				return new NotesFacetResponse { AnchorLanguage = NotesFacetTermResponse.Create<string>() };
-			if (request.AnchorResourceTermLimit is not null)
-				return new NotesFacetResponse { AnchorResource = NotesFacetTermResponse.Create<string>() };
-			if (request.AnchorBibleBookTermLimit is not null)
-				return new NotesFacetResponse { AnchorBibleBook = NotesFacetTermResponse.Create<string>() };
-			if (request.AnchorGuideSectionTermLimit is not null)
-				return new NotesFacetResponse { AnchorGuideSection = NotesFacetTermResponse.Create<string>() };
-			return new NotesFacetResponse { Author = NotesFacetTermResponse.Create<AuthorFacet>() };
+			throw new NotSupportedException($"The in-memory repository does not count facet terms for '{GetSetPropertyName(request)}'.");
 		}
 
 		/// <summary>
@@ -522,9 +547,12 @@ namespace NotesHost
 
 		private static bool IsDeleted(SyncItemDto headingItem) => headingItem.Sync.IsDeleted == true;
 
-		private static bool IsNoteHidden(StoredRecord note) => IsDeleted(GetNoteHeading(note)) || GetNoteHeading(note).NoteHeading.IsTrashed == true;
+		/// <summary>
+		/// Hidden means deleted; a trashed note or notebook is got and edited like any other.
+		/// </summary>
+		private static bool IsNoteHidden(StoredRecord note) => IsDeleted(GetNoteHeading(note));
 
-		private static bool IsNotebookHidden(StoredRecord notebook) => IsDeleted(GetNotebookHeading(notebook)) || GetNotebookHeading(notebook).NotebookHeading.IsTrashed == true;
+		private static bool IsNotebookHidden(StoredRecord notebook) => IsDeleted(GetNotebookHeading(notebook));
 
 		/// <summary>
 		/// The note's item of that kind, or null when it has none or it is deleted.

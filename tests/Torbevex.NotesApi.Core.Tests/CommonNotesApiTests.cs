@@ -78,6 +78,11 @@ namespace Torbevex.NotesApi.Core.Tests
 			Assert.Equal("bible.1.1", note.Anchors.Single().Reference.Raw);
 			Assert.True(new NoteStyleDto { Indicator = NoteIndicator.Note, Color = NoteColor.Yellow, Highlight = NoteHighlight.Custom, MarkupStyle = "Star/Red" }.IsEquivalentTo(note.Style));
 			Assert.Equal((500L, 1000L), (note.Placement.Rank.Value, (await GetNoteAsync(firstId, NoteField.Placement)).Placement.Rank.Value));
+
+			// a trashed note is still found to be untrashed
+			await m_api.EditNotesAsync(EditNote(firstId, new NoteDto { IsTrashed = true }, NoteField.IsTrashed), s_none);
+			var untrashed = await m_api.EditNotesAsync(EditNote(firstId, new NoteDto { IsTrashed = false }, NoteField.IsTrashed), s_none);
+			Assert.False(untrashed.Value.Results.Single().Value.IsTrashed);
 		}
 
 		[Fact]
@@ -102,6 +107,16 @@ namespace Torbevex.NotesApi.Core.Tests
 			Assert.Equal(("Tag", "t", 3, "x", 1), (first.Facets[0].Label, first.Facets[0].Terms[0].Label, first.Facets[0].Terms[0].Count.Value, first.Facets[0].Terms[1].Label, first.Facets[0].Terms[1].Count.Value));
 			Assert.Equal(new[] { "Study", "No notebook" }, first.Facets[1].Terms.Select(x => x.Label));
 			Assert.Equal("InvalidRequest: Invalid 'start.noteKey' field.", Error(await m_api.FindNotesAsync(Request("!!"), s_none)));
+
+			// a start note id with previous notes before it, and the first note's key
+			var fromNote = Request(null);
+			fromNote.Start = new FindNotesStartDto { NoteId = noteIds[0] };
+			fromNote.PreviousNoteLimit = 1;
+			var around = (await m_api.FindNotesAsync(fromNote, s_none)).Value;
+			Assert.Equal((noteIds[0], noteIds[1], true), (around.Notes.Single().Id, around.PreviousNotes.Single().Id, around.MorePreviousNotes.Value));
+			Assert.Equal(noteIds[1], (await m_api.FindNotesAsync(Request(around.FirstNoteKey), s_none)).Value.Notes[0].Id);
+			fromNote.Start.NoteId = c_missingId;
+			Assert.True((await m_api.FindNotesAsync(fromNote, s_none)).Value.IsStartMissing);
 		}
 
 		[Fact]
