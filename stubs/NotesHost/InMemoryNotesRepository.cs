@@ -65,15 +65,8 @@ namespace NotesHost
 			(string Text, long Rank, long RecordId) getPosition(StoredRecord note) =>
 				sort == NoteSort.Placement ? (GetPlacement(note)?.NotebookId ?? "", GetPlacement(note)?.Rank ?? 0, note.RecordId) :
 				(sort == NoteSort.CreatedDesc || sort == NoteSort.CreatedAsc ? GetCreated(note) : GetNoteHeading(note).Sync.Modified, 0, note.RecordId);
-			int compare((string Text, long Rank, long RecordId) position1, (string Text, long Rank, long RecordId) position2)
-			{
-				var result = string.CompareOrdinal(position1.Text, position2.Text);
-				if (result == 0)
-					result = position1.Rank.CompareTo(position2.Rank);
-				if (result == 0)
-					result = position1.RecordId.CompareTo(position2.RecordId);
-				return isDescending ? -result : result;
-			}
+			int compare((string Text, long Rank, long RecordId) position1, (string Text, long Rank, long RecordId) position2) =>
+				ComparePositions(position1, position2, StringComparer.Ordinal, isDescending);
 			NoteKey createKey(StoredRecord note)
 			{
 				var (text, rank, recordId) = getPosition(note);
@@ -158,13 +151,8 @@ namespace NotesHost
 				x => "";
 			var textComparer = sort == NotebookSort.Title ? request.Locale.StringComparer : StringComparer.Ordinal;
 			var isDescending = sort == NotebookSort.CreatedDesc || sort == NotebookSort.ModifiedDesc;
-			int compare(string text1, long recordId1, string text2, long recordId2)
-			{
-				var result = textComparer.Compare(text1, text2);
-				if (result == 0)
-					result = recordId1.CompareTo(recordId2);
-				return isDescending ? -result : result;
-			}
+			int compare(string text1, long recordId1, string text2, long recordId2) =>
+				ComparePositions((text1, 0, recordId1), (text2, 0, recordId2), textComparer, isDescending);
 
 			var notebooks = m_notebooks
 				.Where(x => x.Role != RoleId.None && !IsDeleted(GetNotebookHeading(x)) && (GetNotebookHeading(x).NotebookHeading.IsTrashed ?? false) == request.IsTrashed)
@@ -487,6 +475,20 @@ namespace NotesHost
 			if (record is not null)
 				record.Items[syncId.Kind] = Clone(item);
 			return record;
+		}
+
+		/// <summary>
+		/// Compares two positions in a sort by text, then rank, then record id, in the sort's
+		/// direction.
+		/// </summary>
+		private static int ComparePositions((string Text, long Rank, long RecordId) position1, (string Text, long Rank, long RecordId) position2, IComparer<string> textComparer, bool isDescending)
+		{
+			var result = textComparer.Compare(position1.Text, position2.Text);
+			if (result == 0)
+				result = position1.Rank.CompareTo(position2.Rank);
+			if (result == 0)
+				result = position1.RecordId.CompareTo(position2.RecordId);
+			return isDescending ? -result : result;
 		}
 
 		/// <summary>
