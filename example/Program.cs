@@ -39,8 +39,8 @@ namespace Example
 			{
 				Operations = new[]
 				{
-					CreateNoteOperation(notebookId, "<p>In the beginning was <b>the Word</b>.</p>", "In the beginning was the Word", "Logos", "Creation"),
-					CreateNoteOperation(notebookId, "<p>The Word was <i>with</i> God.</p>", "the Word was with God", "logos", "God"),
+					CreateNoteOperation(notebookId, "<p>In the beginning was <b>the Word</b>.</p>", "In the beginning was the Word", "Life", "Creation"),
+					CreateNoteOperation(notebookId, "<p>The Word was <i>with</i> God.</p>", "the Word was with God", "life", "God"),
 				},
 				NoteFields = new[] { NoteField.Id, NoteField.Created, NoteField.Content, NoteField.Tags, NoteField.Anchors, NoteField.Placement, NoteField.Role },
 			}, cancellationToken);
