@@ -433,6 +433,8 @@ namespace Torbevex.NotesApi.Core
 					return ServiceResult.Failure(SyncErrors.CreateInvalidItem(string.Format("'workflow.templateId' length is greater than {0}", 48)));
 				if (anchor.Workflow.WorkflowKey.Length > 191)
 					return ServiceResult.Failure(SyncErrors.CreateInvalidItem(string.Format("'workflow.workflowKey' length is greater than {0}", 191)));
+				if (anchor.Workflow.ResponseId.Length > 50)
+					return ServiceResult.Failure(SyncErrors.CreateInvalidItem(string.Format("'workflow.responseId' length is greater than {0}", 50)));
 
 				anchorCount++;
 			}

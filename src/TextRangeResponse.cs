@@ -3,13 +3,12 @@ namespace Torbevex.NotesApi.Core
 	public sealed class TextRangeResponse
 	{
 		/// <summary>
-		/// This property is write-only. The value is stored privately and cannot be read back
-		/// through the property.
+		/// The resource that the text range was resolved in, with its version below.
 		/// </summary>
-		public string ResourceId { set => m_resourceId = value; }
+		public string ResourceId { get => m_resourceId; set => m_resourceId = value; }
 		string m_resourceId;
 
-		public string ResourceVersion { set => m_resourceVersion = value; }
+		public string ResourceVersion { get => m_resourceVersion; set => m_resourceVersion = value; }
 		string m_resourceVersion;
 
 		/// <summary>

@@ -12,17 +12,17 @@ namespace Torbevex.NotesApi.Core.BibleWorks
 		/// The notebook that the notes were imported into.
 		/// NotebookId is optional if there was an error.
 		/// </summary>
-		public string NotebookId { get { return m_notebookId; } }
+		public string NotebookId { get { return m_notebookId; } set { m_notebookId = value; } }
 
 		/// <summary>
 		/// The number of notes that were imported successfully.
 		/// </summary>
-		public int NoteCount { get { return m_noteCount; } }
+		public int NoteCount { get { return m_noteCount; } set { m_noteCount = value; } }
 
 		/// <summary>
 		/// BibleWorks Import Errors.
 		/// </summary>
-		public IReadOnlyList<ServiceErrorDto> Errors { get { return m_errors; } }
+		public IReadOnlyList<ServiceErrorDto> Errors { get { return m_errors; } set { m_errors = value; } }
 
 		/// <summary />
 		public override bool IsEquivalentTo(ImportNoteFilesResponseDto other)

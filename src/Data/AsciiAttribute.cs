@@ -11,7 +11,7 @@ namespace Torbevex.NotesApi.Core.Data
 		/// Creates a <see cref="AsciiAttribute"/> instance.
 		/// </summary>
 		public AsciiAttribute()
-			: base(@"^[\u0000-\u00FF]*$")
+			: base(@"^[\u0000-\u007F]*$")
 		{
 		}
 	}

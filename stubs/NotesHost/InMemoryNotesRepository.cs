@@ -306,12 +306,12 @@ namespace NotesHost
 				if (result.IsFailure)
 					continue;
 
-				note.Lookups = textRanges.Zip(requests, result.Value).Where(x => !x.Third.IsFailure).Select(x => (x.First.Index, new NoteAnchorTextRangeLookupDto
+				note.Lookups = textRanges.Zip(result.Value).Where(x => !x.Second.IsFailure).Select(x => (x.First.Index, new NoteAnchorTextRangeLookupDto
 				{
-					Version = x.Second.ResourceVersion,
-					Offset = x.Third.Value.IndexedOffset,
-					Length = x.Third.Value.IndexedLength,
-					Reference = x.Third.Value.Reference,
+					Version = x.Second.Value.ResourceVersion,
+					Offset = x.Second.Value.IndexedOffset,
+					Length = x.Second.Value.IndexedLength,
+					Reference = x.Second.Value.Reference,
 				})).ToList();
 				note.NeedsAnchorUpdate = false;
 				updatedCount++;

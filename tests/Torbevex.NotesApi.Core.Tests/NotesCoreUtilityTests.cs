@@ -90,6 +90,11 @@ namespace Torbevex.NotesApi.Core.Tests
 			Assert.True(BibleWorksImportUtility.IsValidFileName("dir/notes.rtf"));
 			Assert.False(BibleWorksImportUtility.IsValidFileName("notes.txt"));
 			Assert.False(BibleWorksImportUtility.IsValidFileName("bww"));
+
+			// an importer's response carries its notebook, note count and errors
+			ImportNoteFilesResponseDto Response(int noteCount) => new ImportNoteFilesResponseDto { NotebookId = "n", NoteCount = noteCount, Errors = new[] { new Facility.Core.ServiceErrorDto { Code = "c" } } };
+			Assert.True(Response(2).IsEquivalentTo(Response(2)));
+			Assert.False(Response(2).IsEquivalentTo(Response(0)));
 		}
 
 		[Fact]
@@ -115,7 +120,7 @@ namespace Torbevex.NotesApi.Core.Tests
 			Check(new ImportIdAttribute(), "!~", " ", new string('a', 101));
 			Check(new RevisionTokenAttribute(), new string('a', 50), new string('a', 51), "a b");
 			Check(new DateTimeUtcAttribute(), "2024-01-02T03:04:05Z", "2024-01-02T03:04:05", "3024-01-02T03:04:05Z");
-			Check(new AsciiAttribute(), "café", "€");
+			Check(new AsciiAttribute(), "cafe", "café", "€");
 		}
 	}
 }

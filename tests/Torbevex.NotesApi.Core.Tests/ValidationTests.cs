@@ -35,6 +35,7 @@ namespace Torbevex.NotesApi.Core.Tests
 				(new NoteAnchorDto { TextRange = new NoteAnchorTextRangeDto { ResourceId = "r", Saved = "s", Lookup = new NoteAnchorTextRangeLookupDto() } }, "'textRange.lookup' must not be specified."),
 				(new NoteAnchorDto { Wikipedia = new NoteAnchorWikipediaDto { Id = "w", Version = "1", Offset = 0 } }, "'wikipedia.length' is missing."),
 				(new NoteAnchorDto { Workflow = new NoteAnchorWorkflowDto { TemplateId = new string('t', 49), WorkflowKey = "k", ResponseId = "r" } }, "'workflow.templateId' length is greater than 48"),
+				(new NoteAnchorDto { Workflow = new NoteAnchorWorkflowDto { TemplateId = "t", WorkflowKey = "k", ResponseId = new string('r', 51) } }, "'workflow.responseId' length is greater than 50"),
 				(new NoteAnchorDto { Guide = new NoteAnchorGuideDto { Section = "s", Info = Array.Empty<string>() } }, "'guide.info' is missing or empty."),
 			};
 			Assert.All(cases, x => Assert.Equal(x.Error, Error(NotesCoreUtility.ValidateNoteAnchor(x.Anchor))));
