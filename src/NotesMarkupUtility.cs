@@ -47,8 +47,8 @@ namespace Torbevex.NotesApi.Core
 		{
 			var resolvedRecords = new ConcurrentBag<(long recordIndex, List<(int offset, int past, bool isInMiddle, bool isTopChild)>, IGrouping<long, (TNote, TAnchor)>)>();
 			// One batch per degree of parallelism, rounded up: 10 groups over 4 degrees gives
-			// batches of 3, so 4 batches of 3, 3, 3 and 1.
-			int batchSize = (int)Math.Ceiling((double)recordGroups.Count / (double)maxDegreesOfParallelism);
+			// batches of 3, so 4 batches of 3, 3, 3 and 1. No groups still gives a batch size of 1.
+			int batchSize = Math.Max(1, (int)Math.Ceiling((double)recordGroups.Count / (double)maxDegreesOfParallelism));
 			var parallelOptions = new ParallelOptions { MaxDegreeOfParallelism = maxDegreesOfParallelism, CancellationToken = cancellationToken };
 			// The index is the batch's position in the sequence; with the group's position in its
 			// batch it gives the group's position in recordGroups, so sorting on it later restores

@@ -59,6 +59,7 @@ namespace Torbevex.NotesApi.Core.Tests
 			var wholeRange = groups.GenerateMarkup((0, 25), x => new[] { x }, CancellationToken.None);
 			Assert.Equal("abcdef", string.Concat(wholeRange.Select(x => x.note).Distinct()));
 			Assert.Equal(wholeRange, groups.GenerateMarkup((0, 25), x => new[] { x }, CancellationToken.None, 2));
+			Assert.Empty(groups.Take(0).ToList().GenerateMarkup((0, 25), x => new[] { x }, CancellationToken.None, 2));
 		}
 	}
 }
