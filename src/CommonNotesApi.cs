@@ -84,11 +84,11 @@ namespace Torbevex.NotesApi.Core
 			if (request == null)
 				throw new ArgumentNullException(nameof(request));
 
-			var importResult = NotesCoreUtility.MapFindNotesRequest(request, m_localeManager, m_apiKind);
-			if (importResult.IsFailure)
-				return importResult.AsFailure<FindNotesResponseDto>();
+			var validateResult = NotesCoreUtility.MapFindNotesRequest(request, m_localeManager, m_apiKind);
+			if (validateResult.IsFailure)
+				return validateResult.AsFailure<FindNotesResponseDto>();
 
-			var findNotesRequest = importResult.Value;
+			var findNotesRequest = validateResult.Value;
 			var findResponse = await m_repository.FindNotesAsync(findNotesRequest, cancellationToken).ConfigureAwait(false);
 			return await NotesCoreUtility.MapFindNotesResponseAsync(findResponse, findNotesRequest.Locale, cancellationToken).ConfigureAwait(false);
 		}
@@ -406,7 +406,7 @@ namespace Torbevex.NotesApi.Core
 						var oldNoteRanks = await unitOfWork.GetNotebookNoteRanksAsync(targetNotebookId!, cancellationToken).ConfigureAwait(false);
 
 						// remove this note from the list (it might not currently be in the list of notes)
-						var oldIndex = oldNoteRanks.FindIndex(x => x.Item1 == noteId);
+						var oldIndex = oldNoteRanks.FindIndex(x => x.NoteId == noteId);
 						if (oldIndex != -1)
 							oldNoteRanks.RemoveAt(oldIndex);
 
@@ -419,7 +419,7 @@ namespace Torbevex.NotesApi.Core
 							var beforeNote = await unitOfWork.GetNotesAsync(new[] { moveOperation.BeforeNoteId }, new[] { NoteField.Id }, NoteAnchorSettings.None, includeHidden: true, cancellationToken).ConfigureAwait(false);
 							var beforeNoteId = beforeNote[0].NoteId;
 
-							var beforeIndex = beforeNoteId is null ? -1 : oldNoteRanks.FindIndex(x => x.Item1 == beforeNoteId.Value);
+							var beforeIndex = beforeNoteId is null ? -1 : oldNoteRanks.FindIndex(x => x.NoteId == beforeNoteId.Value);
 							// The inserted entry has rank 0, a placeholder. FixRanks then assigns
 							// it a real rank between its neighbours, which always differs from the
 							// old value and therefore forces a placement write.
@@ -430,7 +430,7 @@ namespace Torbevex.NotesApi.Core
 							var afterNote = await unitOfWork.GetNotesAsync(new[] { moveOperation.AfterNoteId }, new[] { NoteField.Id }, NoteAnchorSettings.None, includeHidden: true, cancellationToken).ConfigureAwait(false);
 							var afterNoteId = afterNote[0].NoteId;
 
-							var afterIndex = afterNoteId is null ? -1 : oldNoteRanks.FindIndex(x => x.Item1 == afterNoteId.Value);
+							var afterIndex = afterNoteId is null ? -1 : oldNoteRanks.FindIndex(x => x.NoteId == afterNoteId.Value);
 							oldNoteRanks.Insert(afterIndex >= 0 ? afterIndex + 1 : oldNoteRanks.Count, (noteId, default(long)));
 						}
 						else if (moveOperation.ToStart == true)
@@ -450,17 +450,17 @@ namespace Torbevex.NotesApi.Core
 						}
 
 						// recompute ranks
-						var newRanks = RankingUtility.FixRanks(oldNoteRanks, x => x.Item2, NotesApiUtility.DefaultNoteRankGap);
+						var newRanks = RankingUtility.FixRanks(oldNoteRanks, x => x.Rank, NotesApiUtility.DefaultNoteRankGap);
 						for (var index = 0; index < newRanks.Count; index++)
 						{
 							var oldNoteRank = oldNoteRanks[index];
 							var newRank = newRanks[index];
-							if (oldNoteRank.Item2 != newRank)
+							if (oldNoteRank.Rank != newRank)
 							{
 								// Neighbouring notes already exist, so isCreating is passed as
 								// true only for the note being created. Other notes keep their
 								// current indent, and all of them get the target notebook ID.
-								var updateResult = await UpdateSyncItemAsync(unitOfWork, oldNoteRank.Item1, isCreating && oldNoteRank.Item1 == noteId, modifiedDateTime, userId, SyncItemKind.NotePlacement,
+								var updateResult = await UpdateSyncItemAsync(unitOfWork, oldNoteRank.NoteId, isCreating && oldNoteRank.NoteId == noteId, modifiedDateTime, userId, SyncItemKind.NotePlacement,
 									i => new NotePlacementDto { Indent = i?.Indent ?? default, Rank = newRank, NotebookId = targetNotebookId },
 									i => i.NotePlacement, (i, d) => i.NotePlacement = d,
 									ServiceDataUtility.AreEquivalentDtos, cancellationToken).ConfigureAwait(false);
@@ -571,12 +571,12 @@ namespace Torbevex.NotesApi.Core
 			if (request == null)
 				throw new ArgumentNullException(nameof(request));
 
-			var importResult = NotesCoreUtility.MapFindNotebooksRequest(request, m_localeManager, m_apiKind);
-			if (importResult.IsFailure)
-				return importResult.AsFailure<FindNotebooksResponseDto>();
+			var validateResult = NotesCoreUtility.MapFindNotebooksRequest(request, m_localeManager, m_apiKind);
+			if (validateResult.IsFailure)
+				return validateResult.AsFailure<FindNotebooksResponseDto>();
 
-			var findNotesRequest = importResult.Value;
-			var response = await m_repository.FindNotebooksAsync(findNotesRequest, cancellationToken).ConfigureAwait(false);
+			var findNotebooksRequest = validateResult.Value;
+			var response = await m_repository.FindNotebooksAsync(findNotebooksRequest, cancellationToken).ConfigureAwait(false);
 			if (response.IsInvalidNext)
 				return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("Invalid 'next' field."));
 			return ServiceResult.Success(new FindNotebooksResponseDto { Notebooks = response.Notebooks, More = response.Partial, Next = response.NextKey?.ToString() });
@@ -777,12 +777,12 @@ namespace Torbevex.NotesApi.Core
 				await m_repository.SetNotebookConnectionAsync(externalId!, RoleId.None, cancellationToken).ConfigureAwait(false);
 
 				// suppressing should always succeed, though the data may not reflect the update
-				var notebook2 = new NotebookDto
+				var deletedNotebook = new NotebookDto
 				{
 					Id = fields.Contains(NotebookField.Id) ? externalId! : null,
 					IsDeleted = fields.Contains(NotebookField.IsDeleted) ? true : default(bool?),
 				};
-				return ServiceResult.Success(notebook2);
+				return ServiceResult.Success(deletedNotebook);
 			}
 
 			// don't spend time fetching the notebook if only the ID field is to be returned, since the caller already has it
@@ -793,19 +793,19 @@ namespace Torbevex.NotesApi.Core
 
 			if (headingSyncItem.Sync!.IsDeleted == true && m_apiKind == NotesApiKind.Client)
 			{
-				var notebook2 = new NotebookDto
+				var deletedNotebook = new NotebookDto
 				{
 					Id = fields.Contains(NotebookField.Id) ? externalId! : null,
 					IsDeleted = fields.Contains(NotebookField.IsDeleted) ? true : default(bool?),
 				};
-				return ServiceResult.Success(notebook2);
+				return ServiceResult.Success(deletedNotebook);
 			}
 
 			// fetch the requested fields of the document, including revision
-			var existingNotebook2 = await m_repository.GetNotebookAsync(externalId!, fields, true, cancellationToken).ConfigureAwait(false);
-			if (existingNotebook2.IsNotebookMissing)
+			var notebookResponse = await m_repository.GetNotebookAsync(externalId!, fields, true, cancellationToken).ConfigureAwait(false);
+			if (notebookResponse.IsNotebookMissing)
 				return ServiceResult.Failure(ServiceErrors.CreateNotFound($"Notebook '{externalId}' was not found."));
-			return ServiceResult.Success(existingNotebook2.Notebook!);
+			return ServiceResult.Success(notebookResponse.Notebook!);
 		}
 
 		/// <summary>
@@ -848,11 +848,11 @@ namespace Torbevex.NotesApi.Core
 
 			// excludeMilestones is honoured only when sources is omitted. True reduces the default
 			// set to TextRange alone.
-			if (request.ExcludeMilestones is { } referencesOnly)
+			if (request.ExcludeMilestones is { } excludeMilestones)
 			{
 				if (request.Sources is not null)
 					return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("The 'excludeMilestones' field is obsolete; use 'sources' instead."));
-				if (referencesOnly)
+				if (excludeMilestones)
 				{
 					sources.Remove(NotesMarkupSource.Reference);
 					sources.Remove(NotesMarkupSource.Headword);
