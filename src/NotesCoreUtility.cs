@@ -870,7 +870,7 @@ namespace Torbevex.NotesApi.Core
 			if (!string.IsNullOrWhiteSpace(request.Query))
 				searchText = request.Query;
 
-			var localeStatus = localeManager.GetLocale(request.UserLanguage ?? "en-US");
+			var locale = localeManager.GetLocale(request.UserLanguage ?? "en-US");
 
 			var fieldSet = GetFieldSet(request.NoteFields);
 
@@ -937,7 +937,7 @@ namespace Torbevex.NotesApi.Core
 				TimeZoneOffset = timeZoneOffset,
 				FacetFindText = facetFindText,
 				IncludeNoteTotal = request.NoteTotalField ?? false,
-				Locale = localeStatus,
+				Locale = locale,
 				ResourceId = request.Resource?.Id,
 				ResourceVersion = request.Resource?.Version,
 			});
@@ -1275,9 +1275,9 @@ namespace Torbevex.NotesApi.Core
 
 				if (sourceFields.Contains(NoteField.Clipping) && sourceData.Clipping is not null)
 				{
-					var validateTitleContentResult = await ValidateNoteClippingAsync(sourceData.Clipping, digitalLibraryService, callerKind, cancellationToken).ConfigureAwait(false);
-					if (validateTitleContentResult.IsFailure)
-						return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("'clipping' is invalid: " + validateTitleContentResult.Error.Message));
+					var validateClippingResult = await ValidateNoteClippingAsync(sourceData.Clipping, digitalLibraryService, callerKind, cancellationToken).ConfigureAwait(false);
+					if (validateClippingResult.IsFailure)
+						return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("'clipping' is invalid: " + validateClippingResult.Error.Message));
 				}
 
 				// validate the role field
@@ -1913,7 +1913,7 @@ namespace Torbevex.NotesApi.Core
 		/// </summary>
 		private static string GetFacetDataTypeName(string dataTypeName) => !IsBibleDataTypeName(dataTypeName) ? dataTypeName : "bible";
 
-		private static string GetFoldedContentText(string contentText, Libronix.Utility.Logging.Logger logger)
+		private static string GetFoldedContentText(string contentText, Logger logger)
 		{
 			// in case we have to skip over any part of the normalized string, decomposed surrogate pairs in high-mark combining chars,
 			// we handle the normalize function exceptions ArgumentException to stop the normalize function by ignoring the remainder
@@ -1931,11 +1931,11 @@ namespace Torbevex.NotesApi.Core
 				// if none parse. The log then shows up to 11 UTF-16 code units in hex around that
 				// position. After the exception, contentText stays unnormalized and folding
 				// continues on it, so matching degrades rather than fails.
-				int.TryParse(Regex.Match(exception.Message, "[0-9]+").Groups[0].Value, out int iHexadecimalCodePoint);
+				int.TryParse(Regex.Match(exception.Message, "[0-9]+").Groups[0].Value, out int errorPosition);
 
 				logger?.Warn(exception, "Exception on Normalize: {0} / context at: {1}",
 					exception.Message,
-					string.Join(" ", contentText.ToCharArray().Skip(Math.Max(0, iHexadecimalCodePoint - 5)).Take(11).Select(x => string.Format("{0:X04}", (int)x)))
+					string.Join(" ", contentText.ToCharArray().Skip(Math.Max(0, errorPosition - 5)).Take(11).Select(x => string.Format("{0:X04}", (int)x)))
 				);
 			}
 
