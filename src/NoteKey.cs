@@ -53,10 +53,10 @@ namespace Torbevex.NotesApi.Core
 				// Exactly two fields: the empty sort marker and the note id.
 				if (parts.Length != 2)
 					return null;
-				long? noteId1 = InvariantConvert.TryParseInt64(parts[1]);
-				if (noteId1 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[1]);
+				if (noteId == null)
 					return null;
-				return CreateForNoteId(noteId1.Value);
+				return CreateForNoteId(noteId.Value);
 			}
 
 			if (sort == NoteSort.CreatedDesc)
@@ -65,40 +65,40 @@ namespace Torbevex.NotesApi.Core
 				// checked here.
 				if (parts.Length != 3)
 					return null;
-				long? noteId2 = InvariantConvert.TryParseInt64(parts[2]);
-				if (noteId2 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[2]);
+				if (noteId == null)
 					return null;
-				return CreateForCreatedDesc(parts[1], noteId2.Value);
+				return CreateForCreatedDesc(parts[1], noteId.Value);
 			}
 
 			if (sort == NoteSort.CreatedAsc)
 			{
 				if (parts.Length != 3)
 					return null;
-				long? noteId3 = InvariantConvert.TryParseInt64(parts[2]);
-				if (noteId3 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[2]);
+				if (noteId == null)
 					return null;
-				return CreateForCreatedAsc(parts[1], noteId3.Value);
+				return CreateForCreatedAsc(parts[1], noteId.Value);
 			}
 
 			if (sort == NoteSort.ModifiedDesc)
 			{
 				if (parts.Length != 3)
 					return null;
-				long? noteId4 = InvariantConvert.TryParseInt64(parts[2]);
-				if (noteId4 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[2]);
+				if (noteId == null)
 					return null;
-				return CreateForModifiedDesc(parts[1], noteId4.Value);
+				return CreateForModifiedDesc(parts[1], noteId.Value);
 			}
 
 			if (sort == NoteSort.ModifiedAsc)
 			{
 				if (parts.Length != 3)
 					return null;
-				long? noteId5 = InvariantConvert.TryParseInt64(parts[2]);
-				if (noteId5 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[2]);
+				if (noteId == null)
 					return null;
-				return CreateForModifiedAsc(parts[1], noteId5.Value);
+				return CreateForModifiedAsc(parts[1], noteId.Value);
 			}
 
 			if (sort == NoteSort.Placement)
@@ -110,10 +110,10 @@ namespace Torbevex.NotesApi.Core
 				long? rank = InvariantConvert.TryParseInt64(parts[2]);
 				if (rank == null)
 					return null;
-				long? noteId6 = InvariantConvert.TryParseInt64(parts[3]);
-				if (noteId6 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[3]);
+				if (noteId == null)
 					return null;
-				return CreateForPlacement(parts[1], rank.Value, noteId6.Value);
+				return CreateForPlacement(parts[1], rank.Value, noteId.Value);
 			}
 
 			if (sort == NoteSort.Reference)
@@ -131,10 +131,10 @@ namespace Torbevex.NotesApi.Core
 					if (referenceSortKey == null)
 						return null;
 				}
-				long? noteId7 = InvariantConvert.TryParseInt64(parts[3]);
-				if (noteId7 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[3]);
+				if (noteId == null)
 					return null;
-				return CreateForReference(parts[1], referenceSortKey, noteId7.Value);
+				return CreateForReference(parts[1], referenceSortKey, noteId.Value);
 			}
 
 			if (sort == NoteSort.TextRange)
@@ -149,10 +149,10 @@ namespace Torbevex.NotesApi.Core
 					if (textRangeOffset == null)
 						return null;
 				}
-				long? noteId8 = InvariantConvert.TryParseInt64(parts[3]);
-				if (noteId8 == null)
+				long? noteId = InvariantConvert.TryParseInt64(parts[3]);
+				if (noteId == null)
 					return null;
-				return CreateForTextRange(parts[1], textRangeOffset, noteId8.Value);
+				return CreateForTextRange(parts[1], textRangeOffset, noteId.Value);
 			}
 
 			// A sort name that is not one of the handled sorts, including one that parses but has

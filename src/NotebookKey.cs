@@ -183,14 +183,14 @@ namespace Torbevex.NotesApi.Core
 					return NotesCoreUtility.EncodeToken(string.Join("~", "", NotebookId.Value.ToInvariantString()));
 				}
 
-				case NotebookSort createdDesc when createdDesc == NotebookSort.CreatedDesc || createdDesc == NotebookSort.CreatedAsc:
+				case NotebookSort createdSort when createdSort == NotebookSort.CreatedDesc || createdSort == NotebookSort.CreatedAsc:
 				{
 					// The date is written unescaped, so it must contain no '~' for TryParse to
 					// accept the key.
 					return NotesCoreUtility.EncodeToken(string.Join("~", Sort, CreatedDate, NotebookId.Value.ToInvariantString()));
 				}
 
-				case NotebookSort modifiedDesc when modifiedDesc == NotebookSort.ModifiedDesc || modifiedDesc == NotebookSort.ModifiedAsc:
+				case NotebookSort modifiedSort when modifiedSort == NotebookSort.ModifiedDesc || modifiedSort == NotebookSort.ModifiedAsc:
 				{
 					return NotesCoreUtility.EncodeToken(string.Join("~", Sort, ModifiedDate, NotebookId.Value.ToInvariantString()));
 				}
