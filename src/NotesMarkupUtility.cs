@@ -23,7 +23,7 @@ namespace Torbevex.NotesApi.Core
 		/// <param name="maxDegreesOfParallelism">The maximum number of degrees of parallelism for the operation (default = null)</param>
 		public static IReadOnlyList<(int offset, int length, TNote note, bool isInMiddle, bool isTopChild)> GenerateMarkup<TAnchor, TNote>(
 			this IReadOnlyList<IGrouping<long, (TNote, TAnchor)>> recordGroups,
-			(int offset, int past) range,
+			(int offset, int length) range,
 			Func<TAnchor, IReadOnlyList<(int offset, int length)>> getMatchingMilestones,
 			CancellationToken cancellationToken,
 			int? maxDegreesOfParallelism = null)
@@ -40,7 +40,7 @@ namespace Torbevex.NotesApi.Core
 
 		static IReadOnlyList<(int offset, int length, TNote note, bool isInMiddle, bool isTopChild)> GenerateMarkupInParallel<TAnchor, TNote>(
 			this IReadOnlyList<IGrouping<long, (TNote, TAnchor)>> recordGroups,
-			(int offset, int past) range,
+			(int offset, int length) range,
 			Func<TAnchor, IReadOnlyList<(int offset, int length)>> getMatchingMilestones,
 			int maxDegreesOfParallelism,
 			CancellationToken cancellationToken)
@@ -48,7 +48,7 @@ namespace Torbevex.NotesApi.Core
 			var resolvedRecords = new ConcurrentBag<(long recordIndex, List<(int offset, int past, bool isInMiddle, bool isTopChild)>, IGrouping<long, (TNote, TAnchor)>)>();
 			// One batch per degree of parallelism, rounded up: 10 groups over 4 degrees gives
 			// batches of 3, so 4 batches of 3, 3, 3 and 1. No groups still gives a batch size of 1.
-			int batchSize = Math.Max(1, (int)Math.Ceiling((double)recordGroups.Count / (double)maxDegreesOfParallelism));
+			int batchSize = Math.Max(1, (int)Math.Ceiling((double)recordGroups.Count / maxDegreesOfParallelism));
 			var parallelOptions = new ParallelOptions { MaxDegreeOfParallelism = maxDegreesOfParallelism, CancellationToken = cancellationToken };
 			// The index is the batch's position in the sequence; with the group's position in its
 			// batch it gives the group's position in recordGroups, so sorting on it later restores
@@ -84,7 +84,7 @@ namespace Torbevex.NotesApi.Core
 
 		static IReadOnlyList<(int offset, int length, TNote note, bool isInMiddle, bool isTopChild)> GenerateMarkupSingleThreaded<TAnchor, TNote>(
 			this IReadOnlyList<IGrouping<long, (TNote, TAnchor)>> recordGroups,
-			(int offset, int past) range,
+			(int offset, int length) range,
 			Func<TAnchor, IReadOnlyList<(int offset, int length)>> getMatchingMilestones,
 			CancellationToken cancellationToken)
 		{
@@ -107,13 +107,13 @@ namespace Torbevex.NotesApi.Core
 		}
 
 		static List<(int offset, int past, bool isInMiddle, bool isTopChild)> GetNoteMarkups<TAnchor>(
-			(int offset, int past) range,
-			IEnumerable<TAnchor> records,
+			(int offset, int length) range,
+			IEnumerable<TAnchor> anchors,
 			Func<TAnchor, IReadOnlyList<(int offset, int length)>> getMatchingMilestones)
 		{
 			var matchedRanges = new List<(int offset, int length)>();
 
-			foreach (var anchor in records)
+			foreach (var anchor in anchors)
 			{
 				matchedRanges.AddRange(getMatchingMilestones(anchor));
 			}
@@ -153,10 +153,9 @@ namespace Torbevex.NotesApi.Core
 			}
 
 			// remove the last ranges while they're completely out of the selected range
-			while ((overlapList.Count > 0) && (overlapList[overlapList.Count - 1].offset >= range.offset + range.past))
+			while ((overlapList.Count > 0) && (overlapList[overlapList.Count - 1].offset >= range.offset + range.length))
 			{
-				// The requested range's end is offset + past, so past is used here as a length.
-				// Every span wholly after it is removed.
+				// Every span wholly after the requested range's end (offset + length) is removed.
 				overlapList.RemoveAt(overlapList.Count - 1);
 			}
 
@@ -178,11 +177,11 @@ namespace Torbevex.NotesApi.Core
 			{
 				var lastAnchor = overlapList[overlapList.Count - 1];
 				// A span clipped at the end gets isTopChild set, with the same end of offset +
-				// past. When only one span is left, both flags can be set on it.
-				if (lastAnchor.past > range.offset + range.past)
+				// length. When only one span is left, both flags can be set on it.
+				if (lastAnchor.past > range.offset + range.length)
 				{
 					// drop the last range's past to the end of the selected range
-					overlapList[overlapList.Count - 1] = (lastAnchor.offset, range.offset + range.past, lastAnchor.isInMiddle, true);
+					overlapList[overlapList.Count - 1] = (lastAnchor.offset, range.offset + range.length, lastAnchor.isInMiddle, true);
 				}
 			}
 
