@@ -46,11 +46,11 @@ namespace Torbevex.NotesApi.Core
 			foreach (var (startOffset, length, milestoneStartSortKey, milestonePastEndSortKey, isRange) in evaluator.FindIntersecting((startSortKey, pastEndSortKey)))
 			{
 				// inner: the milestone is completely within the search range
-				if (Libronix.Utility.ArrayUtility.Compare(milestoneStartSortKey, startSortKey) >= 0 && Libronix.Utility.ArrayUtility.Compare(milestonePastEndSortKey, pastEndSortKey) <= 0)
+				if (ArrayUtility.Compare(milestoneStartSortKey, startSortKey) >= 0 && ArrayUtility.Compare(milestonePastEndSortKey, pastEndSortKey) <= 0)
 					intersecting.Add((startOffset, length));
 
 				// outer: the search range is completely within the milestone (it's a range milestone)
-				else if (isRange && Libronix.Utility.ArrayUtility.Compare(milestoneStartSortKey, startSortKey) <= 0 && Libronix.Utility.ArrayUtility.Compare(milestonePastEndSortKey, pastEndSortKey) >= 0)
+				else if (isRange && ArrayUtility.Compare(milestoneStartSortKey, startSortKey) <= 0 && ArrayUtility.Compare(milestonePastEndSortKey, pastEndSortKey) >= 0)
 					intersecting.Add((startOffset, 0));
 			}
 
