@@ -18,13 +18,11 @@ namespace Torbevex.NotesApi.Core
 		public static NoteAnchorSettings Create(NoteAnchorSettingsDto settings)
 		{
 			// A null DTO or a null TextRange gives false for both flags, the same as None.
-			var instance = new NoteAnchorSettings
+			return new NoteAnchorSettings
 			{
 				TextRangeTargetFields = settings?.TextRange?.TargetFields ?? false,
 				TextRangeReferenceField = settings?.TextRange?.ReferenceField ?? false,
 			};
-
-			return instance;
 		}
 
 		/// <summary>

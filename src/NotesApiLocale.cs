@@ -71,7 +71,7 @@ namespace Torbevex.NotesApi.Core
 			GetString($"NoteAnchorKindLabel_{anchorKind}");
 
 		public string GetNoNotebookFacetLabel() =>
-			GetString($"NoNotebookFacetLabel");
+			GetString("NoNotebookFacetLabel");
 
 		public Dictionary<string, string> GetLanguageTitles(IReadOnlyList<string> languages) =>
 			m_manager.GetLanguageTitles(languages, m_culture.Name);

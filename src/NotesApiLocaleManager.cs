@@ -33,10 +33,9 @@ namespace Torbevex.NotesApi.Core
 		/// </summary>
 		public NotesApiLocale GetLocale(string language)
 		{
-			// Item1 becomes the locale's culture and Item2 its string comparer; the language
-			// string is passed to the host unchanged.
-			var culture = m_createCulture(language);
-			return new NotesApiLocale(this, culture.Item1, culture.Item2);
+			// The language string is passed to the host unchanged.
+			var (culture, stringComparer) = m_createCulture(language);
+			return new NotesApiLocale(this, culture, stringComparer);
 		}
 
 		/// <summary>
