@@ -192,7 +192,7 @@ namespace Torbevex.NotesApi.Core
 		{
 			// validate using ServiceResult to communicate to multiple callers (Facility, JSON/RPC, legacy extension)
 
-			bool nonEmpty = true;
+			bool isEmpty = true;
 
 			// ToString of a null nullable enum is the empty string, so this condition is
 			// effectively "Indicator is null". With allowPartial, a missing indicator is accepted
@@ -208,9 +208,9 @@ namespace Torbevex.NotesApi.Core
 			}
 			else
 			{
-				// Despite its name, nonEmpty starts true and is cleared as soon as any property is
-				// present. It stays true only when nothing at all was supplied.
-				nonEmpty = false;
+				// isEmpty is cleared as soon as any property is present. It stays true only when
+				// nothing at all was supplied.
+				isEmpty = false;
 			}
 
 			if (string.IsNullOrEmpty(style.Color?.ToString()))
@@ -224,7 +224,7 @@ namespace Torbevex.NotesApi.Core
 			}
 			else
 			{
-				nonEmpty = false;
+				isEmpty = false;
 			}
 
 			if (string.IsNullOrEmpty(style.Highlight?.ToString()))
@@ -238,7 +238,7 @@ namespace Torbevex.NotesApi.Core
 			}
 			else
 			{
-				nonEmpty = false;
+				isEmpty = false;
 			}
 
 			if (style.MarkupStyle != null)
@@ -252,7 +252,7 @@ namespace Torbevex.NotesApi.Core
 					return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("'markupStyle' is empty."));
 				if (!IsValidMarkupStyle(style.MarkupStyle))
 					return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("'markupStyle' is invalid: " + style.MarkupStyle));
-				nonEmpty = false;
+				isEmpty = false;
 			}
 			else if (style.Highlight == NoteHighlight.Custom)
 			{
@@ -260,7 +260,7 @@ namespace Torbevex.NotesApi.Core
 			}
 
 			// ensure at least one property is present if this style is to be applied
-			if (nonEmpty)
+			if (isEmpty)
 				return ServiceResult.Failure(ServiceErrors.CreateInvalidRequest("'styleToApply' must not be empty."));
 
 			return ServiceResult.Success();
@@ -1984,9 +1984,9 @@ namespace Torbevex.NotesApi.Core
 		/// A non-null list is copied into a set, which drops duplicate fields; null falls back to
 		/// the default set.
 		/// </summary>
-		private static ICollection<NoteField> GetFieldSet(IEnumerable<NoteField> noteFields) => (noteFields == null ? null : noteFields.ToSet()) ?? s_defaultNoteFieldSet;
+		private static ICollection<NoteField> GetFieldSet(IEnumerable<NoteField> noteFields) => noteFields?.ToSet() ?? s_defaultNoteFieldSet;
 
-		private static ICollection<NotebookField> GetFieldSet(IEnumerable<NotebookField> notebookFields) => (notebookFields == null ? null : notebookFields.ToSet()) ?? s_defaultNotebookFieldSet;
+		private static ICollection<NotebookField> GetFieldSet(IEnumerable<NotebookField> notebookFields) => notebookFields?.ToSet() ?? s_defaultNotebookFieldSet;
 
 		private const int c_maximumTagLength = 100;
 		private const int c_maximumLanguageNameLength = 10;
